@@ -49,15 +49,15 @@ namespace ViperClient
 		public void Summarize(bool bKeepAreaBounds, string Text)
 		{
 			int[] Owner = new int[Text.Length];
-			bool[] Starts = new bool[Text.Length + 1];
+			bool[] Starts = new bool[Text.Length];
 			for (int i = m_AreaLists.Count - 1; i >= 0; i--)
 				foreach (CommonArea Area in (ArrayList)m_AreaLists[i])
-				{
 					for (int c = Area.Start; c < Area.Start + Area.Length && c < Text.Length; c++)
 						Owner[c] = i + 1;
-					if (bKeepAreaBounds && Area.Start < Text.Length)
+			for (int i = 0; i < m_AreaLists.Count && bKeepAreaBounds; i++)
+				foreach (CommonArea Area in (ArrayList)m_AreaLists[i])
+					if (Area.Start < Text.Length && Owner[Area.Start] == i + 1)
 						Starts[Area.Start] = true;
-				}
 			SummaryResult = new ArrayList();
 			for (int Start = 0, End; Start < Text.Length; Start = End)
 			{

@@ -58,6 +58,12 @@ namespace ViperClient
                 string productionUrl = ConfigurationManager.AppSettings["lbUrl"];
                 throw new BusinessException("LoadBalancerClient.OpenChannel().UriFormatException", ufe, "The server address appears to be invalid.\n\nPlease ensure the value of the 'Server' textbox is set to: '" + productionUrl + "' and try again.");
             }
+            catch (System.Net.Sockets.SocketException se)
+            {
+                // Mono's channel connects as it is created; elsewhere this fails in FetchUrl as a CommunicationException.
+                string productionUrl = ConfigurationManager.AppSettings["lbUrl"];
+                throw new BusinessException("LoadBalancerClient.OpenChannel().SocketException", se, "Apologies - Communication cannot be established with the Viper Service.\n\nPlease ensure the value of the 'Server' textbox is set to: '" + productionUrl + "' and try again later.");
+            }
         }
 
         private void DataServerClient_Faulted(object sender, EventArgs e)

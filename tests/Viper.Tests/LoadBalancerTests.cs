@@ -45,7 +45,7 @@ namespace Viper.Tests
 
             string[] handedOut = { balancer.GetNextUrl(1), balancer.GetNextUrl(2), balancer.GetNextUrl(3), balancer.GetNextUrl(1), balancer.GetNextUrl(1) };
 
-            Assert.Equal(new[] { "127.0.0.1:15001", "127.0.0.1:15002", "127.0.0.1:15003", "127.0.0.1:15003", "127.0.0.1:15001" }, handedOut);
+            Assert.Equal(new[] { "127.0.0.1:16001", "127.0.0.1:16002", "127.0.0.1:16003", "127.0.0.1:16003", "127.0.0.1:16001" }, handedOut);
             DataRow[] rows = LogRows().Skip(logged).ToArray();
             Assert.Equal(new[] { "1", "2", "0", "3", "1" }, rows.Select(r => (string)r["urlId"]));
             Assert.Equal(handedOut, rows.Select(r => (string)r["url"]));
@@ -56,10 +56,35 @@ namespace Viper.Tests
         [Fact]
         public void FetchUrlAnswersTheAccountStatusOverNetTcp()
         {
-            Assert.Matches(@"^1;valid;127\.0\.0\.1:1500[123]$", FetchUrl("student", "student"));
-            Assert.Matches(@"^2;invalid;127\.0\.0\.1:1500[123]$", FetchUrl("expired", "expired"));
-            Assert.Equal("3;valid;127.0.0.1:15003", FetchUrl("plus", "plus"));
+            Assert.Matches(@"^1;valid;127\.0\.0\.1:1600[123]$", FetchUrl("student", "student"));
+            Assert.Matches(@"^2;invalid;127\.0\.0\.1:1600[123]$", FetchUrl("expired", "expired"));
+            Assert.Equal("3;valid;127.0.0.1:16003", FetchUrl("plus", "plus"));
             Assert.Equal("0;notfound;none", FetchUrl("student", "wrong"));
+        }
+
+        [Fact]
+        public void CadoRunsStoredProceduresAndClearsAfterAnError()
+        {
+            string conStr = System.Configuration.ConfigurationManager.ConnectionStrings["conStr"].ConnectionString;
+            lock (typeof(LoadBalancerServer))
+            {
+                cADO._Instance.SetParameter("@urlId", SqlDbType.Int, 2);
+                cADO._Instance.SetParameter("@url", SqlDbType.VarChar, "127.0.0.1:16002");
+                cADO._Instance.SetParameter("@accountId", SqlDbType.Int, 9);
+                cADO._Instance.SetParameter("@timeOfActivity", SqlDbType.DateTime, new DateTime(2026, 1, 2, 3, 4, 5));
+                cADO._Instance.SetParameter("@urlType", SqlDbType.Int, 0);
+                Assert.Equal(new[] { 1, 0 }, cADO._Instance.ExecProc("ins_LoadBalancerLog", conStr));
+                Assert.Equal("2026-01-02T03:04:05", LogRows().Last()["timeOfActivity"]);
+
+                DataTable urls = cADO._Instance.GetDataTable("sel_urls", "Urls", conStr);
+                Assert.Equal(new[] { "127.0.0.1:16001", "127.0.0.1:16002", "127.0.0.1:16003" }, urls.Select().Select(r => (string)r["url"]));
+
+                cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
+                Assert.Throws<System.Data.SqlClient.SqlException>(() => cADO._Instance.GetIntValue("sel_unknown", conStr));
+                cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
+                cADO._Instance.SetParameter("@password", SqlDbType.NVarChar, "plus");
+                Assert.Equal(3, cADO._Instance.GetIntValue("sel_accountId", conStr));
+            }
         }
 
         [Fact]

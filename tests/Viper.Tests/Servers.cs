@@ -4,13 +4,15 @@ using System.Data.SqlClient;
 using System.IO;
 using System.ServiceModel;
 using SqlServerStandIn;
+using ViperServerStandIn;
 using Xunit;
 
 namespace Viper.Tests
 {
     /// <summary>
-    /// Runs the SQL Server stand-in on a copy of its sample data and hosts the load-balancer service,
-    /// both on test ports, with viperlbcon's config in the current directory pointing at them.
+    /// Runs the SQL Server stand-in on a copy of its sample data, hosts the load-balancer service and
+    /// runs the search-server stand-in, all on test ports, with viperlbcon's config in the current
+    /// directory pointing at them.
     /// </summary>
     public class ServersFixture : IDisposable
     {
@@ -18,6 +20,7 @@ namespace Viper.Tests
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "ViperTests" + Guid.NewGuid().ToString("N"));
         public readonly string DataFile = Path.Combine(Folder, "viper.xml");
         public TdsServer Database;
+        public SearchServer Search;
         private ServiceHost _host;
 
         public ServersFixture()
@@ -25,7 +28,7 @@ namespace Viper.Tests
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "eventlog"));
             string bin = AppDomain.CurrentDomain.BaseDirectory;
-            File.Copy(Path.Combine(bin, "viper.xml"), DataFile);
+            File.WriteAllText(DataFile, File.ReadAllText(Path.Combine(bin, "viper.xml")).Replace(":1500", ":1600"));
             File.Copy(Path.Combine(bin, "viperlbcon.exe"), Path.Combine(Folder, "viperlbcon.exe"));
             File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(Folder, "viperlbcon.exe.config"));
             Environment.CurrentDirectory = Folder;
@@ -33,6 +36,23 @@ namespace Viper.Tests
             _host = new ServiceHost(typeof(LoadBalancerServer));
             _host.AddServiceEndpoint(typeof(IServer), new NetTcpBinding(SecurityMode.None, false), LbAddress);
             _host.Open();
+            StartSearchServer();
+        }
+
+        public void StartSearchServer()
+        {
+            Search = new SearchServer
+            {
+                Ports = new[] { 16001, 16002, 16003 },
+                MinimumVersion = 100,
+                AccountsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.xml"),
+                CorpusFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "corpus"),
+                DataFolder = Path.Combine(Folder, "data"),
+                RunWords = 3,
+                AdjustedRunWords = 8,
+                DocumentDelay = 10
+            };
+            Search.Start();
         }
 
         public void StartDatabase()
@@ -53,6 +73,7 @@ namespace Viper.Tests
         {
             _host.Abort();
             Database.Stop();
+            Search.Stop();
         }
     }
 

@@ -23,6 +23,7 @@ namespace SqlServerStandIn
         public TdsServer(int port, string dataFile)
         {
             _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _dataFile = dataFile;
             _data.ReadXml(dataFile);
         }

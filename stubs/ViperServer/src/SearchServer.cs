@@ -35,6 +35,7 @@ namespace ViperServerStandIn
             foreach (int port in Ports)
             {
                 TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+                listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 listener.Start();
                 _listeners.Add(listener);
                 new Thread(() => Accept(listener)) { IsBackground = true }.Start();
