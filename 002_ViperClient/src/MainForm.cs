@@ -38,9 +38,8 @@ namespace ViperClient
 				ClientSize = new System.Drawing.Size(m_Pane.Width, m_Pane.Height + Menu.Height);
 				m_Pane.Dock = DockStyle.Fill;
 				m_Pane.Hide();
-				if (!Login())
-					Close();
 			};
+			Shown += (s, e) => { if (!Login()) Close(); };
 		}
 
 		/// <summary>

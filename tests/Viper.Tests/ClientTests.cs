@@ -196,8 +196,28 @@ namespace Viper.Tests
             Assert.Equal(new[] { "local:uploads/2019/essay-on-pollinators.txt" }, Found(searches[0]));
             Assert.Equal(new[] { "http://blog.example.org/study-habits", "http://encyclopedia.example.org/wiki/Plagiarism" }, Found(searches[1]));
             Assert.All(searches, s => Assert.Equal("Search finished", s.StatusText));
-            Assert.Equal(2, UI.Get<XPTable.Models.TableModel>(UI.Get<PaneMainView>(main, "m_Pane"), "FoundDocsTableModel").Rows.Count);
+            PaneMainView pane = UI.Get<PaneMainView>(main, "m_Pane");
+            XPTable.Models.RowCollection rows = UI.Get<XPTable.Models.TableModel>(pane, "FoundDocsTableModel").Rows;
+            Assert.Equal(2, rows.Count);
+            UI.Get<XPExplorerBar.ViperTaskPane>(pane, "MasterTasks").Expandos[1].SetActive();
+            Assert.Equal("local:uploads/2019/essay-on-pollinators.txt", ((FoundDocumentInformation)rows.Cast<XPTable.Models.Row>().Single().Tag).URL);
             main.Close();
+        }
+
+        [Fact]
+        public void TheDocumentFormTakesTheChosenCategory()
+        {
+            NewMasterDocumentForm form = new NewMasterDocumentForm("essay.txt");
+            form.Show();
+            ComboBox categories = UI.Get<ComboBox>(form, "comboCategories");
+            Assert.Equal(Enum.GetNames(typeof(DocumentCategory)), categories.Items.Cast<string>());
+            Assert.False(UI.Get<Button>(form, "buttonDone").Enabled);
+
+            categories.SelectedIndex = 2;
+            UI.Get<Button>(form, "buttonDone").PerformClick();
+            Assert.Equal(DocumentCategory.Report, form.Category);
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+            form.Close();
         }
 
         [Fact]

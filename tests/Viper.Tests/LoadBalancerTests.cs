@@ -63,28 +63,25 @@ namespace Viper.Tests
         }
 
         [Fact]
-        public void CadoRunsStoredProceduresAndClearsAfterAnError()
+        public void CadoRunsStoredProceduresAndReportsAnUnknownOne()
         {
             string conStr = System.Configuration.ConfigurationManager.ConnectionStrings["conStr"].ConnectionString;
-            lock (typeof(LoadBalancerServer))
-            {
-                cADO._Instance.SetParameter("@urlId", SqlDbType.Int, 2);
-                cADO._Instance.SetParameter("@url", SqlDbType.VarChar, "127.0.0.1:16002");
-                cADO._Instance.SetParameter("@accountId", SqlDbType.Int, 9);
-                cADO._Instance.SetParameter("@timeOfActivity", SqlDbType.DateTime, new DateTime(2026, 1, 2, 3, 4, 5));
-                cADO._Instance.SetParameter("@urlType", SqlDbType.Int, 0);
-                Assert.Equal(new[] { 1, 0 }, cADO._Instance.ExecProc("ins_LoadBalancerLog", conStr));
-                Assert.Equal("2026-01-02T03:04:05", LogRows().Last()["timeOfActivity"]);
+            cADO._Instance.SetParameter("@urlId", SqlDbType.Int, 2);
+            cADO._Instance.SetParameter("@url", SqlDbType.VarChar, "127.0.0.1:16002");
+            cADO._Instance.SetParameter("@accountId", SqlDbType.Int, 9);
+            cADO._Instance.SetParameter("@timeOfActivity", SqlDbType.DateTime, new DateTime(2026, 1, 2, 3, 4, 5));
+            cADO._Instance.SetParameter("@urlType", SqlDbType.Int, 0);
+            Assert.Equal(new[] { 1, 0 }, cADO._Instance.ExecProc("ins_LoadBalancerLog", conStr));
+            Assert.Equal("2026-01-02T03:04:05", LogRows().Last()["timeOfActivity"]);
 
-                DataTable urls = cADO._Instance.GetDataTable("sel_urls", "Urls", conStr);
-                Assert.Equal(new[] { "127.0.0.1:16001", "127.0.0.1:16002", "127.0.0.1:16003" }, urls.Select().Select(r => (string)r["url"]));
+            DataTable urls = cADO._Instance.GetDataTable("sel_urls", "Urls", conStr);
+            Assert.Equal(new[] { "127.0.0.1:16001", "127.0.0.1:16002", "127.0.0.1:16003" }, urls.Select().Select(r => (string)r["url"]));
 
-                cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
-                Assert.Throws<System.Data.SqlClient.SqlException>(() => cADO._Instance.GetIntValue("sel_unknown", conStr));
-                cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
-                cADO._Instance.SetParameter("@password", SqlDbType.NVarChar, "plus");
-                Assert.Equal(3, cADO._Instance.GetIntValue("sel_accountId", conStr));
-            }
+            cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
+            Assert.Throws<System.Data.SqlClient.SqlException>(() => cADO._Instance.GetIntValue("sel_unknown", conStr));
+            cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
+            cADO._Instance.SetParameter("@password", SqlDbType.NVarChar, "plus");
+            Assert.Equal(3, cADO._Instance.GetIntValue("sel_accountId", conStr));
         }
 
         [Fact]
