@@ -28,23 +28,23 @@ namespace XPExplorerBar
 			public int PR
 			{
 				get { return m_PR; }
-				set { m_PR = value; Show(); }
+				set { m_PR = value; ShowText(); }
 			}
 
 			public void SetDocuments(int Total, int Processed)
 			{
 				m_Total = Total;
 				m_Processed = Processed;
-				Show();
+				ShowText();
 			}
 
 			public void SetFinished()
 			{
 				m_Finished = true;
-				Show();
+				ShowText();
 			}
 
-			private new void Show()
+			private void ShowText()
 			{
 				Text = "PR: " + m_PR + "%, " + (m_Finished ? "finished" : m_Processed + " of " + m_Total + " processed");
 			}
