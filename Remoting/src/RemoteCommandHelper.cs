@@ -77,7 +77,6 @@ namespace RemoteCommandHelper
 		public Socket Socket;
 		public object Proxy;
 		public ArrayList Receivers = new ArrayList();
-		public bool Removed;
 
 		public void Send(object[] Frame)
 		{
@@ -133,7 +132,7 @@ namespace RemoteCommandHelper
 			foreach (object Receiver in ReceiversNow())
 			{
 				Type Interface = Receiver.GetType().GetInterface(InterfaceName);
-				if (Interface == null || Removed)
+				if (Interface == null || CInvokeManager.Find(Proxy) != this)
 					continue;
 				try
 				{
@@ -161,8 +160,6 @@ namespace RemoteCommandHelper
 	/// </summary>
 	public class CInvokeManager
 	{
-		private static ArrayList m_Connections = new ArrayList();
-
 		/// <summary>
 		/// Binds Proxy to the connected Socket and starts reading it; each call that arrives goes to
 		/// Receiver. With bBlocking the socket is read on the calling thread until it closes.
@@ -173,8 +170,6 @@ namespace RemoteCommandHelper
 			Connection.Socket = Socket;
 			Connection.Proxy = Proxy;
 			Connection.Receivers.Add(Receiver);
-			lock (m_Connections)
-				m_Connections.Add(Connection);
 			ProxyOf(Proxy).Connection = Connection;
 			if (bBlocking)
 				Connection.Read();
@@ -190,7 +185,6 @@ namespace RemoteCommandHelper
 			CConnection Connection = Find(Proxy);
 			if (Connection == null || !Forget(Connection))
 				return;
-			Connection.Removed = true;
 			try
 			{
 				Connection.Socket.Shutdown(SocketShutdown.Both);
@@ -222,7 +216,7 @@ namespace RemoteCommandHelper
 			return (CRemoteProxy)RemotingServices.GetRealProxy(Proxy);
 		}
 
-		private static CConnection Find(object Proxy)
+		internal static CConnection Find(object Proxy)
 		{
 			return Proxy == null ? null : ProxyOf(Proxy).Connection;
 		}
@@ -232,13 +226,13 @@ namespace RemoteCommandHelper
 		/// </summary>
 		internal static bool Forget(CConnection Connection)
 		{
-			lock (m_Connections)
+			CRemoteProxy Proxy = ProxyOf(Connection.Proxy);
+			lock (Proxy)
 			{
-				if (!m_Connections.Contains(Connection))
+				if (Proxy.Connection != Connection)
 					return false;
-				m_Connections.Remove(Connection);
+				Proxy.Connection = null;
 			}
-			ProxyOf(Connection.Proxy).Connection = null;
 			return true;
 		}
 	}
