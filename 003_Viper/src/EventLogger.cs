@@ -29,15 +29,20 @@ namespace Viper
         }
 
         static EventLogger _instance = null;
+        static object _lock = new object();
 
         public static EventLogger _Instance
         {
             get
             {
-                // Lazy creation is unlocked, as in cADO.
-                if (_instance == null)
+                // Lazy creation is locked, so that threads logging their first error together
+                // create the event source once.
+                lock (_lock)
                 {
-                    _instance = new EventLogger();
+                    if (_instance == null)
+                    {
+                        _instance = new EventLogger();
+                    }
                 }
                 return _instance;
             }

@@ -46,8 +46,8 @@ namespace Viper
             // load, including the first one in the constructor.
             Console.WriteLine("refreshing in 3 seconds...");
             Thread.Sleep(5000);
-            // This clear runs outside the lock, before the guarded clear further down.
-            _accountServerMappings.Clear();
+            // This clear runs before the guarded clear further down, under the same lock.
+            lock (_accountServerMappings) _accountServerMappings.Clear();
             try
             {
                 // The database connection string is read from viperlbcon.exe.config in the current
@@ -55,7 +55,7 @@ namespace Viper
                 Configuration appConfDB = ConfigurationManager.OpenExeConfiguration(Environment.CurrentDirectory +
                                                                                   "\\viperlbcon.exe");
                 String dbCon = appConfDB.ConnectionStrings.ConnectionStrings["conStr"].ConnectionString;
-                SqlDataReader reader;
+                SqlDataReader reader = null;
 
                 try
                 {
@@ -86,8 +86,9 @@ namespace Viper
                 }
                 catch (Exception e)
                 {
-                    // Releases whichever lock the failed step was holding so that GetNextUrl
-                    // cannot block forever.
+                    // Closes the reader the failed step left open and releases whichever lock it
+                    // was holding so that GetNextUrl cannot block forever.
+                    cADO._Instance.Clear(reader);
                     if (Monitor.IsEntered(_urls))
                     {
                         Monitor.Exit(_urls);
@@ -112,12 +113,15 @@ namespace Viper
 
 
             String retVal = String.Empty;
+            bool hardWired;
             // Accounts with a fixed server in the mapping take that server and never move the
-            // rotation.
-            if (_accountServerMappings.ContainsKey(accountId))
+            // rotation. The mapping is read under its lock, as a reload clears and refills it.
+            lock (_accountServerMappings)
             {
-                Monitor.Enter(_accountServerMappings);
-                    retVal = _accountServerMappings[accountId];
+                hardWired = _accountServerMappings.TryGetValue(accountId, out retVal);
+            }
+            if (hardWired)
+            {
                     try
                     {
                         // Fixed assignments are logged with url id 0 and type HARDWIRED.
@@ -134,19 +138,19 @@ namespace Viper
                         EventLogger._Instance.WriteEntry("Error inserting load balancer logging info for hard-wired url. AccountId: " + accountId + " Url: " + retVal,
                                                                   System.Diagnostics.EventLogEntryType.Error);
                     }
-                Monitor.Exit(_accountServerMappings);
                 }
             else
             {
-                                Monitor.Enter(_urls);
+                                lock (_urls)
+                {
                 int i;
                 // The index is copied before it advances so the log records the server that was
-                // actually handed out.
-                i = _nextIndex;
-                retVal = _urls[_nextIndex]._Url;
+                // actually handed out; it is taken round the list, which a reload may have shortened.
+                i = _nextIndex % _urls.Count;
+                retVal = _urls[i]._Url;
                 // Moves the index round the list; with 3 servers the index runs 0, 1, 2, 0. An
-                // empty list makes the indexing above throw.
-                _nextIndex = (_nextIndex+1) % _urls.Count;
+                // empty list (no server loaded) makes the modulo above throw, and the lock is released.
+                _nextIndex = (i+1) % _urls.Count;
                 try
                 {
                     cADO._Instance.SetParameter("@urlId", SqlDbType.Int, _urls[i]._UrlId);
@@ -161,7 +165,7 @@ namespace Viper
                     EventLogger._Instance.WriteEntry("Error inserting load balancer logging info for normal (cycled) url. AccountId: " + accountId + " UrlId: " + _urls[i]._UrlId,
                                                   System.Diagnostics.EventLogEntryType.Error);
                 }
-                Monitor.Exit(_urls);
+                }
             }
 
             

@@ -21,8 +21,10 @@ namespace Viper
 		private SqlCommand _cmd = null;
 
 		/// <summary>
-		/// Singleton instance.
+		/// Singleton instance, one per thread, so that threads never share the connection and
+		/// command.
 		/// </summary>
+		[ThreadStatic]
 		private static cADO _instance = null;
 		
 		/// <summary>
@@ -50,8 +52,8 @@ namespace Viper
 			//Change the connection string if we were sent one.
 			if(conStr.Length > 0)
 			{	
-				// A non-empty string replaces the connection string on the shared connection and
-				// stays in force for later calls that pass an empty one. This works only while the
+				// A non-empty string replaces the connection string on this thread's connection and
+				// stays in force for its later calls that pass an empty one. This works only while the
 				// connection is closed.
 				_instance._conn.ConnectionString = conStr;
 			}
@@ -151,14 +153,14 @@ namespace Viper
 		}
 
 		/// <summary>
-		/// Shared (singleton) reference to the cADO.
+		/// Shared (singleton) reference to the cADO of the calling thread.
 		/// </summary>
 		public static cADO _Instance
 		{
 			get 
 			{
-				// Lazy creation is not locked; two threads arriving first together can each build
-				// an instance, and all callers share one connection and command afterwards.
+				// Each thread builds its own instance on first use, and its callers share that
+				// connection and command afterwards.
 				if (_instance == null)
 				{
 					_instance = new cADO();
@@ -616,6 +618,11 @@ namespace Viper
 				{
 					//Capture the return value from the stored procedure.
 					retVal = _cmd.ExecuteScalar();
+					// A database NULL is handed on as null, as no result is.
+					if(retVal == DBNull.Value)
+					{
+						retVal = null;
+					}
 				}
 				catch(Exception e)
 				{

@@ -3,6 +3,8 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Viper.Tests
@@ -82,22 +84,46 @@ namespace Viper.Tests
             cADO._Instance.SetParameter("@username", SqlDbType.VarChar, "plus");
             cADO._Instance.SetParameter("@password", SqlDbType.NVarChar, "plus");
             Assert.Equal(3, cADO._Instance.GetIntValue("sel_accountId", conStr));
+
+            // Two threads at once, as the reload timer and a request are, each get their own answers.
+            Func<string, int[]> accountIds = user => Enumerable.Range(0, 30).Select(i =>
+            {
+                cADO._Instance.SetParameter("@username", SqlDbType.VarChar, user);
+                cADO._Instance.SetParameter("@password", SqlDbType.VarChar, user);
+                return cADO._Instance.GetIntValue("sel_accountId", conStr);
+            }).ToArray();
+            Task<int[]> plus = Task.Run(() => accountIds("plus"));
+            Assert.Equal(Enumerable.Repeat(1, 30), accountIds("student"));
+            Assert.Equal(Enumerable.Repeat(3, 30), plus.Result);
         }
 
         [Fact]
-        public void WithTheDatabaseStoppedFetchUrlAndTheLoadReportErrors()
+        public void WithTheDatabaseStoppedFetchUrlAndTheLoadReportErrorsAndAReloadWithFewerServersGoesOn()
         {
             FetchUrl("student", "student");
+            LoadBalancer balancer = new LoadBalancer();
+            balancer.GetNextUrl(1);
+            balancer.GetNextUrl(1);
+            string data = File.ReadAllText(_servers.DataFile);
             _servers.StopDatabase();
             try
             {
                 Assert.Equal("0;dberror_accountid;none", FetchUrl("student", "student"));
-                new LoadBalancer();
+                UI.Call(balancer, "LoadUrls");
                 string[] entries = Directory.GetFiles(Path.Combine(ServersFixture.Folder, "eventlog"), "*", SearchOption.AllDirectories);
                 Assert.Contains(entries, f => File.ReadAllText(f).Contains("Error loading data from database."));
+                Assert.ThrowsAny<Exception>(() => balancer.GetNextUrl(1));
+
+                // The failed hand-out left the list unlocked for the timer's reload, which finds one server.
+                File.WriteAllText(_servers.DataFile, Regex.Replace(data, @"<Urls>\s*<urlId>[23]</urlId>.*?</Urls>", "", RegexOptions.Singleline));
+                _servers.StartDatabase();
+                Assert.True(Task.Run(() => UI.Call(balancer, "LoadUrls")).Wait(20000));
+                Assert.Equal("127.0.0.1:16001", balancer.GetNextUrl(1));
             }
             finally
             {
+                _servers.StopDatabase();
+                File.WriteAllText(_servers.DataFile, data);
                 _servers.StartDatabase();
             }
         }
