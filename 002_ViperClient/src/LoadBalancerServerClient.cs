@@ -53,10 +53,10 @@ namespace ViperClient
                 _service = _cf.CreateChannel();
                 ((IChannel)_service).Faulted += new EventHandler(DataServerClient_Faulted);
             }
-            catch (UriFormatException ufe)
+            catch (Exception ufe) when (ufe is UriFormatException || ufe is ArgumentException)
             {
                 string productionUrl = ConfigurationManager.AppSettings["lbUrl"];
-                throw new BusinessException("LoadBalancerClient.OpenChannel().UriFormatException", ufe, "The server address appears to be invalid.\n\nPlease ensure the value of the 'Server' textbox is set to: '" + productionUrl + "' and try again.");
+                throw new BusinessException("LoadBalancerClient.OpenChannel()." + ufe.GetType().Name, ufe, "The server address appears to be invalid.\n\nPlease ensure the value of the 'Server' textbox is set to: '" + productionUrl + "' and try again.");
             }
             catch (System.Net.Sockets.SocketException se)
             {
@@ -90,6 +90,8 @@ namespace ViperClient
             {
                 ((IChannel)_service).Abort();
             }
+            // The channel is closed or aborted by now, so the factory has nothing left to flush.
+            _cf.Abort();
         }
 
         public string FetchUrl(string username, string password)

@@ -44,8 +44,8 @@ namespace ViperClient
                     if (m_Socket.Connected)
                     {
                         m_Socket.Shutdown(SocketShutdown.Send);
-                        m_Socket.Close();
                     }
+                    m_Socket.Close();
                     m_Socket = null;
                 }
 
@@ -141,6 +141,8 @@ namespace ViperClient
         private int m_iPort;
         private Socket m_Socket;
         private bool m_bAutoConnect;
+        private string m_sLogin;
+        private string m_sPassword;
 
         private Mutex m_Mutex;
 
@@ -206,14 +208,14 @@ namespace ViperClient
                             case "dberror_accountvalidity":
                                 throw new BusinessException("dberror_accountvalidity", null, "A database error occurred while Viper was cheking your subscription details.");
                         }
-                    }
-                    catch (IndexOutOfRangeException iore)
-                    {
-                        throw new BusinessException("LoginForm.Connect()IndexOutOfRangeException", iore, "Apologies - Communication cannot be established with the Viper Server due to a malformed server address. Please contact Viper support (support@vendor.example) and quote this error.");
-                    }
 
-                    m_ip = IPAddress.Parse(splitServiceUrl[0]);
-                    m_iPort = Convert.ToInt32(splitServiceUrl[1]);
+                        m_ip = IPAddress.Parse(splitServiceUrl[0]);
+                        m_iPort = Convert.ToInt32(splitServiceUrl[1]);
+                    }
+                    catch (Exception iore) when (iore is IndexOutOfRangeException || iore is FormatException || iore is OverflowException)
+                    {
+                        throw new BusinessException("LoginForm.Connect()" + iore.GetType().Name, iore, "Apologies - Communication cannot be established with the Viper Server due to a malformed server address. Please contact Viper support (support@vendor.example) and quote this error.");
+                    }
 
                     Text = "Viper - connecting to server...";
                     buttonCancel.Visible = true;
@@ -222,6 +224,8 @@ namespace ViperClient
                     panelOptions.Enabled = false;
                     panelCredentials.Enabled = false;
 
+                    m_sLogin = textBoxLogin.Text;
+                    m_sPassword = textBoxPassword.Text;
                     m_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     IPEndPoint EndPoint = new IPEndPoint(m_ip, m_iPort);
                     m_Socket.BeginConnect(EndPoint, new AsyncCallback(OnConnected), m_Socket);
@@ -235,7 +239,7 @@ namespace ViperClient
 
         public void Disconnected(object Connection, bool bGraceful)
         {
-            RestoreLoginForm();
+            this.Invoke(new MethodInvoker(RestoreLoginForm));
             Globals.RemotingConnection = null;
 
             this.Invoke(new MethodInvoker(DisconnectedMessage));
@@ -253,6 +257,7 @@ namespace ViperClient
             {
                 if (m_Socket == null)
                 {
+                    ((Socket)AsyncResult.AsyncState).Close();
                     this.Invoke(new MethodInvoker(RestoreLoginForm));
                     return;
                 }
@@ -269,13 +274,22 @@ namespace ViperClient
 						});
 
 
-                    //Send version to the server and wait for reply
+                    //Send version to the server and wait for reply; the wait lets Cancel take the lock
                     byte[] bArr = new byte[1];
                     m_Socket.Send(BitConverter.GetBytes(100));
-                    m_Socket.Receive(bArr);
+                    while (m_Socket != null && !m_Socket.Poll(0, SelectMode.SelectRead))
+                        Monitor.Wait(m_Mutex, 10);
+                    if (m_Socket == null)
+                    {
+                        ((Socket)AsyncResult.AsyncState).Close();
+                        return;
+                    }
+                    if (m_Socket.Receive(bArr) == 0)
+                        throw new SocketException((int)SocketError.ConnectionReset);
 
                     if (!BitConverter.ToBoolean(bArr, 0))
                     {
+                        m_Socket.Close();
                         this.BeginInvoke(new ConnectError(OnConnectError), new object[2] { "Your version of the Viper Client application is outdated.\nPlease download and install the latest version from the Viper web site.", true });
                         return;
                     }
@@ -285,10 +299,11 @@ namespace ViperClient
                     RemoteCommandHelper.CInvokeManager.AddConnection(m_Socket, Globals.RemotingConnection, (object)this, false);
                                         
                     IServerLogin login = (IServerLogin)Globals.RemotingConnection;
-                    login.Login(textBoxLogin.Text, textBoxPassword.Text);
+                    login.Login(m_sLogin, m_sPassword);
                 }
                 catch (SocketException se)
                 {
+                    m_Socket.Close();
                     this.BeginInvoke(new ConnectError(OnConnectError), new object[2] { Utils.General.BuildExceptionMessage(se), false });
                 }
             }
@@ -343,7 +358,7 @@ namespace ViperClient
             if (bOk)
             {
                 Settings.AccountID = accountId;
-                Globals._UserName = this.textBoxLogin.Text;
+                Globals._UserName = m_sLogin;
                 Settings.AccountType = Type;
                 Settings.Search.MasterDocuments = RestoredDocuments;
 
@@ -401,6 +416,7 @@ namespace ViperClient
                 {
                     components.Dispose();
                 }
+                m_Mutex.Close();
             }
             base.Dispose(disposing);
         }

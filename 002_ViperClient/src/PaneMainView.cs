@@ -860,9 +860,9 @@ namespace ViperClient
 				lock(SearchData.Documents)
 				foreach(RemotingTypes.FoundDocumentInformation di in SearchData.Documents.Values)
 				{
-					// color is pre-incremented, so the first document gets index 1 and hues run
-					// from 200*2/n upward.
-					h.AddFD(di.URL, di.Text, SelectColor(SearchData.Documents.Count, ++color), di.AdjustedPR, di.MasterCommonAreas, di.FoundCommonAreas);
+					// color is post-incremented, so the first document gets index 0 and hues run
+					// from 200/n up to 200.
+					h.AddFD(di.URL, di.Text, SelectColor(SearchData.Documents.Count, color++), di.AdjustedPR, di.MasterCommonAreas, di.FoundCommonAreas);
 				}
 				h.AddToReport();
 				h.StopReport();
@@ -1048,7 +1048,7 @@ namespace ViperClient
 			string[] words = SearchData.MasterDocument.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (AAHelper.TestInternetConnection())
 			{
-				wbSecondary.Url = new System.Uri(ConfigurationManager.AppSettings["OnlineSecondary"] + "?plagiarism=" + SearchData.PR.ToString() + "&words=" + words.Length.ToString() + "&filename="+Globals._FilePathAndName + "&username=" + Globals._UserName);
+				wbSecondary.Url = new System.Uri(ConfigurationManager.AppSettings["OnlineSecondary"] + "?plagiarism=" + SearchData.PR.ToString() + "&words=" + words.Length.ToString() + "&filename="+System.Net.WebUtility.UrlEncode(Globals._FilePathAndName) + "&username=" + System.Net.WebUtility.UrlEncode(Globals._UserName));
 
 			}
 			
@@ -1155,7 +1155,7 @@ namespace ViperClient
 			string[] words = SearchData.MasterDocument.Text.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (AAHelper.TestInternetConnection())
 			{
-				wbSecondary.Url = new System.Uri(ConfigurationManager.AppSettings["OnlineSecondary"] + "?plagiarism=" + SearchData.PR.ToString() + "&words=" + words.Length.ToString() + "&filename="+Globals._FilePathAndName + "&username=" + Globals._UserName);
+				wbSecondary.Url = new System.Uri(ConfigurationManager.AppSettings["OnlineSecondary"] + "?plagiarism=" + SearchData.PR.ToString() + "&words=" + words.Length.ToString() + "&filename="+System.Net.WebUtility.UrlEncode(Globals._FilePathAndName) + "&username=" + System.Net.WebUtility.UrlEncode(Globals._UserName));
 			}
 			else
 				{

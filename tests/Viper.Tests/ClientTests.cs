@@ -2,7 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using RemotingTypes;
@@ -89,6 +92,32 @@ namespace Viper.Tests
         }
     }
 
+    /// <summary>
+    /// A load balancer that hands out the answer the test sets.
+    /// </summary>
+    public class StandInBalancer : IServer
+    {
+        public const string Address = "net.tcp://127.0.0.1:18524/Viper";
+        private static string _answer;
+        private static ServiceHost _host;
+
+        public string FetchUrl(string username, string password)
+        {
+            return _answer;
+        }
+
+        public static void Answer(string answer)
+        {
+            _answer = answer;
+            if (_host == null)
+            {
+                _host = new ServiceHost(typeof(StandInBalancer));
+                _host.AddServiceEndpoint(typeof(IServer), new NetTcpBinding(SecurityMode.None, false), Address);
+                _host.Open();
+            }
+        }
+    }
+
     [Collection("Servers")]
     public class ClientTests
     {
@@ -100,6 +129,7 @@ namespace Viper.Tests
             Settings.Connection.ServerName = ServersFixture.LbAddress;
             Settings.Search.MasterDocuments = null;
             Settings.Search.RestoreSession = false;
+            Globals.RemotingConnection = null;
         }
 
         private static void Remember(string user, string password)
@@ -171,6 +201,76 @@ namespace Viper.Tests
             UI.Get<TextBox>(login, "textBoxServer").Text = "net.tcp://127.0.0.1:18599/Viper";
             UserException unreachable = Assert.Throws<UserException>(() => UI.Call(login, "LoginToBackendServices"));
             Assert.StartsWith("Apologies - Communication cannot be established with the Viper Service.", unreachable._UserMessage);
+
+            UI.Get<TextBox>(login, "textBoxServer").Text = "http://127.0.0.1:18523/Viper";
+            Assert.StartsWith("The server address appears to be invalid.", Assert.Throws<UserException>(() => UI.Call(login, "LoginToBackendServices"))._UserMessage);
+            StandInBalancer.Answer("1;valid;search.example:16001");
+            UI.Get<TextBox>(login, "textBoxServer").Text = StandInBalancer.Address;
+            Assert.StartsWith("Apologies - Communication cannot be established with the Viper Server due to a malformed server address.", Assert.Throws<UserException>(() => UI.Call(login, "LoginToBackendServices"))._UserMessage);
+            login.Close();
+        }
+
+        /// <summary>
+        /// A login form whose load balancer hands out the search server listening on server.
+        /// </summary>
+        private static LoginForm LoginFormFor(out TcpListener server)
+        {
+            server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            StandInBalancer.Answer("1;valid;127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+            LoginForm login = new LoginForm(false);
+            login.Show();
+            UI.Get<TextBox>(login, "textBoxServer").Text = StandInBalancer.Address;
+            return login;
+        }
+
+        [Fact]
+        public void CancelWhileTheServerHoldsBackItsVersionAnswerRestoresTheFormAtOnceAndClosesTheSocket()
+        {
+            TcpListener silent;
+            LoginForm login = LoginFormFor(out silent);
+            UI.Call(login, "LoginToBackendServices");
+            Socket server = silent.AcceptSocket();
+            UI.Pump(() => server.Available == 4);
+            ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(5000); try { server.Send(new byte[] { 1 }); } catch (Exception) { } });
+
+            DateTime clicked = DateTime.Now;
+            UI.Call(login, "buttonCancel_Click", null, EventArgs.Empty);
+            Assert.True(DateTime.Now - clicked < TimeSpan.FromSeconds(2));
+            Assert.True(UI.Get<Button>(login, "buttonLogin").Visible);
+            server.ReceiveTimeout = 3000;
+            Assert.Equal(4, server.Receive(new byte[8]));
+            Assert.Equal(0, server.Receive(new byte[8]));
+            login.Close();
+            silent.Stop();
+        }
+
+        [Fact]
+        public void AConnectionLostWhileLoggingInIsToldOnTheWindowsThread()
+        {
+            TcpListener dropping;
+            LoginForm login = LoginFormFor(out dropping);
+            List<string> told = new List<string>();
+            Control.CheckForIllegalCrossThreadCalls = true;
+            try
+            {
+                UI.Answering(() =>
+                {
+                    UI.Call(login, "LoginToBackendServices");
+                    Socket server = dropping.AcceptSocket();
+                    server.Receive(new byte[4]);
+                    server.Send(new byte[] { 1 });
+                    UI.Pump(() => server.Available > 0);
+                    server.Close();
+                    UI.Pump(() => told.Contains("Connection lost"));
+                }, form => { told.Add(form.Text); UI.Close(form); });
+            }
+            finally
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+                dropping.Stop();
+            }
+            Assert.True(UI.Get<Button>(login, "buttonLogin").Visible);
             login.Close();
         }
 
