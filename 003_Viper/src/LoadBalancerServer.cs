@@ -18,41 +18,43 @@ namespace Viper
         /// </summary>
         public string FetchUrl(string username, string password)
         {
+            // Only the creation is locked: cADO gives each thread its own connection, and
+            // LoadBalancer locks its own lists.
             lock (_lock)
             {
                 if (_loadBalancer == null)
                 {
                     _loadBalancer = new LoadBalancer();
                 }
-                String conStr = ConfigurationManager.ConnectionStrings["conStr"].ConnectionString;
-                int accountId = 0;
-                try
-                {
-                    cADO._Instance.SetParameter("@username", SqlDbType.VarChar, username);
-                    cADO._Instance.SetParameter("@password", SqlDbType.VarChar, password);
-                    accountId = cADO._Instance.GetIntValue("sel_accountId", conStr);
-                }
-                catch (Exception ex)
-                {
-                    return accountId + ";dberror_accountid;none";
-                }
-                if (accountId == 0)
-                {
-                    return accountId + ";notfound;none";
-                }
-
-                String status;
-                try
-                {
-                    cADO._Instance.SetParameter("@accountId", SqlDbType.Int, accountId);
-                    status = cADO._Instance.GetIntValue("sel_accountValidity", conStr) == 1 ? "valid" : "invalid";
-                }
-                catch (Exception ex)
-                {
-                    return accountId + ";dberror_accountvalidity;none";
-                }
-                return accountId + ";" + status + ";" + _loadBalancer.GetNextUrl(accountId);
             }
+            String conStr = ConfigurationManager.ConnectionStrings["conStr"].ConnectionString;
+            int accountId = 0;
+            try
+            {
+                cADO._Instance.SetParameter("@username", SqlDbType.VarChar, username);
+                cADO._Instance.SetParameter("@password", SqlDbType.VarChar, password);
+                accountId = cADO._Instance.GetIntValue("sel_accountId", conStr);
+            }
+            catch (Exception ex)
+            {
+                return accountId + ";dberror_accountid;none";
+            }
+            if (accountId == 0)
+            {
+                return accountId + ";notfound;none";
+            }
+
+            String status;
+            try
+            {
+                cADO._Instance.SetParameter("@accountId", SqlDbType.Int, accountId);
+                status = cADO._Instance.GetIntValue("sel_accountValidity", conStr) == 1 ? "valid" : "invalid";
+            }
+            catch (Exception ex)
+            {
+                return accountId + ";dberror_accountvalidity;none";
+            }
+            return accountId + ";" + status + ";" + _loadBalancer.GetNextUrl(accountId);
         }
     }
 }
