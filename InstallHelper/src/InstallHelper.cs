@@ -20,12 +20,12 @@ namespace Viper
                 {
                     Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Viper");
                 }
-                var strCmdText = "aca";
+                var codePrefix = "aca";
                 var guid = Guid.NewGuid();
                 // Overwrites any earlier code on each run; the content is the prefix plus the
                 // 36-character hyphenated Guid, 39 characters in all.
                 File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Viper\UserCode.dat",
-                    strCmdText+guid);
+                    codePrefix+guid);
             }
             catch (Exception e)
             {

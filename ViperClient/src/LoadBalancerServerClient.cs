@@ -19,7 +19,7 @@ namespace ViperClient
         // Channel Factory
         private ChannelFactory<Viper.IServer> _cf;
 
-        // String array to hold the server uri and port
+        // The load balancer's endpoint address
         private string _endPointAddress = string.Empty;
 
         // Bool IsConnected
@@ -51,7 +51,7 @@ namespace ViperClient
             {
                 _cf = new ChannelFactory<IServer>(_tcpChannelStack, new EndpointAddress(_endPointAddress));
                 _service = _cf.CreateChannel();
-                ((IChannel)_service).Faulted += new EventHandler(DataServerClient_Faulted);
+                ((IChannel)_service).Faulted += new EventHandler(LoadBalancerServerClient_Faulted);
             }
             catch (Exception ufe) when (ufe is UriFormatException || ufe is ArgumentException)
             {
@@ -66,7 +66,7 @@ namespace ViperClient
             }
         }
 
-        private void DataServerClient_Faulted(object sender, EventArgs e)
+        private void LoadBalancerServerClient_Faulted(object sender, EventArgs e)
         {
             if (_isConnected)
             {

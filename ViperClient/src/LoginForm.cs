@@ -92,7 +92,7 @@ namespace ViperClient
 
         #region Variables
 
-        private int m_iFormHegth;
+        private int m_iFormHeight;
 
         private System.Windows.Forms.Panel panelCredentials;
 
@@ -380,13 +380,13 @@ namespace ViperClient
             {
                 panelOptions.Visible = false;
                 buttonOptions.Text = "Options>>";
-                this.Height = this.m_iFormHegth;
+                this.Height = this.m_iFormHeight;
             }
             else
             {
                 panelOptions.Visible = true;
                 buttonOptions.Text = "Options<<";
-                this.Height = this.m_iFormHegth + panelOptions.Height;
+                this.Height = this.m_iFormHeight + panelOptions.Height;
             }
         }
 
@@ -582,7 +582,7 @@ namespace ViperClient
 
         private void LoginForm_Load(object sender, System.EventArgs e)
         {
-            this.m_iFormHegth = this.Height - this.panelOptions.Height;
+            this.m_iFormHeight = this.Height - this.panelOptions.Height;
 
             ShowOptions();
 

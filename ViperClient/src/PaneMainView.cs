@@ -486,7 +486,7 @@ namespace ViperClient
 			this.panelSplitDocumentView.Name = "panelSplitDocumentView";
 			this.panelSplitDocumentView.Size = new System.Drawing.Size(580, 294);
 			this.panelSplitDocumentView.TabIndex = 4;
-			this.panelSplitDocumentView.Resize += new System.EventHandler(this.m_PaneSplit_Resize);
+			this.panelSplitDocumentView.Resize += new System.EventHandler(this.panelSplitDocumentView_Resize);
 			// 
 			// SplitResultViewerFound
 			// 
@@ -1091,7 +1091,7 @@ namespace ViperClient
 			ArrayList InterestingRows = new ArrayList();
 			Hashtable Documents2Rows = new Hashtable();
             
-            // 1. Getting the list of croswhile checked documents.
+            // 1. Getting the list of checked documents.
 			foreach (XPTable.Models.Row Row in CheckedRows())
 			{
                 // Each document maps to its row, so the color chosen for it after sorting can be
@@ -1211,7 +1211,7 @@ namespace ViperClient
 		}
 
 
-		private void m_PaneSplit_Resize(object sender, System.EventArgs e)
+		private void panelSplitDocumentView_Resize(object sender, System.EventArgs e)
 		{
 			System.Drawing.Size Size = panelSplitDocumentView.Size;
 			// Each viewer gets half the width; the found viewer is placed at Width - half, so an
@@ -1305,9 +1305,9 @@ namespace ViperClient
 
 			// Common areas are paired by index: area i in the master text matches area i in the
 			// found document, so both lists must have the same order and length.
-			RemotingTypes.CommonArea CounterPost = CurrentDocumentInfo.FoundCommonAreas[args.ComonAreaIndex] as RemotingTypes.CommonArea;
-			SplitResultViewerFound.SetMarkedCommonArea(CounterPost, HiliteColor);
-			SplitResultViewerFound.ScrollTo(CounterPost);
+			RemotingTypes.CommonArea Counterpart = CurrentDocumentInfo.FoundCommonAreas[args.CommonAreaIndex] as RemotingTypes.CommonArea;
+			SplitResultViewerFound.SetMarkedCommonArea(Counterpart, HiliteColor);
+			SplitResultViewerFound.ScrollTo(Counterpart);
 		}
 
 		private void SplitResultViewerFound_SelectionChanged(object obj, ResultViewer.SelectionChangedEventArgs args)
@@ -1316,9 +1316,9 @@ namespace ViperClient
 			HiliteColor = HSBColor.ShiftSaturation(HiliteColor, -100);
 			SplitResultViewerFound.SetMarkedCommonArea(args.CommonArea, HiliteColor);
 
-			RemotingTypes.CommonArea CounterPost = CurrentDocumentInfo.MasterCommonAreas[args.ComonAreaIndex] as RemotingTypes.CommonArea;
-			SplitResultViewerMaster.SetMarkedCommonArea(CounterPost, HiliteColor);
-			SplitResultViewerMaster.ScrollTo(CounterPost);
+			RemotingTypes.CommonArea Counterpart = CurrentDocumentInfo.MasterCommonAreas[args.CommonAreaIndex] as RemotingTypes.CommonArea;
+			SplitResultViewerMaster.SetMarkedCommonArea(Counterpart, HiliteColor);
+			SplitResultViewerMaster.ScrollTo(Counterpart);
 		}
 
 		private void MasterDocumentResultViewer_VisibleChanged(object sender, System.EventArgs e)

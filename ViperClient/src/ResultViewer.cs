@@ -19,12 +19,12 @@ namespace ViperClient
 			/// <summary>
 			/// The index of the clicked area in the list last set.
 			/// </summary>
-			public int ComonAreaIndex;
+			public int CommonAreaIndex;
 
-			public SelectionChangedEventArgs(CommonArea CommonArea, int ComonAreaIndex)
+			public SelectionChangedEventArgs(CommonArea CommonArea, int CommonAreaIndex)
 			{
 				this.CommonArea = CommonArea;
-				this.ComonAreaIndex = ComonAreaIndex;
+				this.CommonAreaIndex = CommonAreaIndex;
 			}
 		}
 
