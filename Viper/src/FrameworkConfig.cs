@@ -46,7 +46,7 @@ namespace Viper
                 DataSet ds = ReadFile();
                 // Only the first row of the "Config" table is consulted; a missing table, row or
                 // column lands in the catch below.
-                return (string)ds.Tables["Config"].Rows[0][key].ToString();
+                return ds.Tables["Config"].Rows[0][key].ToString();
             }
             catch (Exception exception)
             {

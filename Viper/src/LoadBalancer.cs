@@ -143,10 +143,9 @@ namespace Viper
             {
                                 lock (_urls)
                 {
-                int i;
                 // The index is copied before it advances so the log records the server that was
                 // actually handed out; it is taken round the list, which a reload may have shortened.
-                i = _nextIndex % _urls.Count;
+                int i = _nextIndex % _urls.Count;
                 retVal = _urls[i]._Url;
                 // Moves the index round the list; with 3 servers the index runs 0, 1, 2, 0. An
                 // empty list (no server loaded) makes the modulo above throw, and the lock is released.

@@ -84,7 +84,7 @@ namespace Viper
 			}
 
 			//Set the return value.
-            retVal = ((_conn.State == ConnectionState.Open) ? true : false);
+            retVal = _conn.State == ConnectionState.Open;
 			return retVal;
 		}
 		
@@ -103,7 +103,7 @@ namespace Viper
 				_conn.Close();
 			}
 			// Reports true only when the connection actually reached the Closed state.
-			retVal = ((_conn.State == ConnectionState.Closed) ? true : false);
+			retVal = _conn.State == ConnectionState.Closed;
 			return retVal;
 		}
 		
@@ -223,11 +223,8 @@ namespace Viper
 		/// <returns></returns>
 		private int[] ExecuteNonQuery(string procName, string conStr, int cmdTimeout)
 		{
-			//A value of -1 has been put in as a n invalid response code and error code
+			//A value of -1 has been put in as an invalid response code and error code
 			int[] retVal = {-1,-1};
-			//Set the return value to the default.
-
-			retVal = new int[]{-1,-1};
 			//Initialize the connection string.
 			SetConStr(conStr);
 			
@@ -453,8 +450,7 @@ namespace Viper
 		public string GetStringValue(string procName)
 		{
 			// A non-string scalar, or no result, gives null rather than an exception.
-			string retVal = ExecuteScalar(procName, string.Empty, 90) as string;
-			return retVal;
+			return ExecuteScalar(procName, string.Empty, 90) as string;
 		}
 
 		/// <summary>
@@ -465,8 +461,7 @@ namespace Viper
 		/// <returns></returns>
 		public string GetStringValue(string procName, string conStr)
 		{
-			string retVal = ExecuteScalar(procName, conStr, 90) as string;
-			return retVal;
+			return ExecuteScalar(procName, conStr, 90) as string;
 		}
 
 		/// <summary>
@@ -477,8 +472,7 @@ namespace Viper
 		/// <returns></returns>
 		public string GetStringValue(string procName, int cmdTimeout)
 		{
-			string retVal = ExecuteScalar(procName, string.Empty, cmdTimeout) as string;
-			return retVal;
+			return ExecuteScalar(procName, string.Empty, cmdTimeout) as string;
 		}
 
 		/// <summary>
@@ -490,8 +484,7 @@ namespace Viper
 		/// <returns></returns>
 		public string GetStringValue(string procName, string conStr, int cmdTimeout)
 		{
-			string retVal = ExecuteScalar(procName, conStr, cmdTimeout) as string;
-			return retVal;
+			return ExecuteScalar(procName, conStr, cmdTimeout) as string;
 		}
 
 		/// <summary>
@@ -503,8 +496,7 @@ namespace Viper
 		{
 			// Convert.ToInt32 turns a null scalar into 0, so "no row" cannot be told apart from a
 			// value of zero.
-			int retVal = System.Convert.ToInt32(ExecuteScalar(procName, string.Empty, 90));
-			return retVal;
+			return System.Convert.ToInt32(ExecuteScalar(procName, string.Empty, 90));
 		}
 
 		/// <summary>
@@ -515,8 +507,7 @@ namespace Viper
 		/// <returns></returns>
 		public int GetIntValue(string procName, string conStr)
 		{
-			int retVal = System.Convert.ToInt32(ExecuteScalar(procName, conStr, 90));
-			return retVal;
+			return System.Convert.ToInt32(ExecuteScalar(procName, conStr, 90));
 		}
 
 		/// <summary>
@@ -527,8 +518,7 @@ namespace Viper
 		/// <returns></returns>
 		public int GetIntValue(string procName, int cmdTimeout)
 		{
-			int retVal = System.Convert.ToInt32(ExecuteScalar(procName, string.Empty, cmdTimeout));
-			return retVal;
+			return System.Convert.ToInt32(ExecuteScalar(procName, string.Empty, cmdTimeout));
 		}
 
 		/// <summary>
@@ -540,8 +530,7 @@ namespace Viper
 		/// <returns></returns>
 		public int GetIntValue(string procName, string conStr, int cmdTimeout)
 		{
-			int retVal = System.Convert.ToInt32(ExecuteScalar(procName, conStr, cmdTimeout));
-			return retVal;
+			return System.Convert.ToInt32(ExecuteScalar(procName, conStr, cmdTimeout));
 		}
 
 		/// <summary>
@@ -553,8 +542,7 @@ namespace Viper
 		{
 			// The cast throws when the scalar is not a byte array; a null scalar passes through as
 			// null.
-			byte[] retVal = (byte[])ExecuteScalar(procName, string.Empty, 90);
-			return retVal;
+			return (byte[])ExecuteScalar(procName, string.Empty, 90);
 		}
 
 		/// <summary>
@@ -565,8 +553,7 @@ namespace Viper
 		/// <returns></returns>
 		public byte[] GetImageValue(string procName, string conStr)
 		{
-			byte[] retVal = (byte[])ExecuteScalar(procName, conStr, 90);
-			return retVal;
+			return (byte[])ExecuteScalar(procName, conStr, 90);
 		}
 
 		/// <summary>
@@ -577,8 +564,7 @@ namespace Viper
 		/// <returns></returns>
 		public byte[] GetImageValue(string procName, int cmdTimeout)
 		{
-			byte[] retVal = (byte[])ExecuteScalar(procName, string.Empty, cmdTimeout);
-			return retVal;
+			return (byte[])ExecuteScalar(procName, string.Empty, cmdTimeout);
 		}
 
 		/// <summary>
@@ -590,8 +576,7 @@ namespace Viper
 		/// <returns></returns>
 		public byte[] GetImageValue(string procName, string conStr, int cmdTimeout)
 		{
-			byte[] retVal = (byte[])ExecuteScalar(procName, conStr, cmdTimeout);
-			return retVal;
+			return (byte[])ExecuteScalar(procName, conStr, cmdTimeout);
 		}
 
 		/// <summary>

@@ -185,8 +185,7 @@ namespace ViperClient
                         string[] delimiterIP = { ":"};
 
                         string[] bits = endpointSignInAccount.Split(delimiterFormat, StringSplitOptions.RemoveEmptyEntries);
-                        string userStatus;
-                        userStatus = bits[1];
+                        string userStatus = bits[1];
 
                         splitServiceUrl = bits[2].Split(delimiterIP, StringSplitOptions.RemoveEmptyEntries);
 
@@ -296,7 +295,7 @@ namespace ViperClient
 
                     m_Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(true, 5));
 
-                    RemoteCommandHelper.CInvokeManager.AddConnection(m_Socket, Globals.RemotingConnection, (object)this, false);
+                    RemoteCommandHelper.CInvokeManager.AddConnection(m_Socket, Globals.RemotingConnection, this, false);
                                         
                     IServerLogin login = (IServerLogin)Globals.RemotingConnection;
                     login.Login(m_sLogin, m_sPassword);
@@ -325,7 +324,7 @@ namespace ViperClient
                     Settings.Search.RestoreSession = true;
                 }
 
-                RemoteCommandHelper.CInvokeManager.RemoveReceiver(Globals.RemotingConnection, (object)this);
+                RemoteCommandHelper.CInvokeManager.RemoveReceiver(Globals.RemotingConnection, this);
                 DialogResult = DialogResult.OK;
                 this.Close();
             }

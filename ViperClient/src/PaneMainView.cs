@@ -827,7 +827,7 @@ namespace ViperClient
 		public System.Drawing.Color SelectColor(int ResultsCount, int iColor)
 		{
 			// Color is specified in HSB components
-			HSBColor C = new HSBColor(200 * ((int)iColor + 1) / ResultsCount, 150, 255);
+			HSBColor C = new HSBColor(200 * (iColor + 1) / ResultsCount, 150, 255);
 			// HSB to RGB converted
 			return HSBColor.FromHSB(C);
 		}
@@ -887,11 +887,11 @@ namespace ViperClient
 			// the local secondary page is loaded.
 			if (AAHelper.TestInternetConnection())
 			{
-				((WebBrowser)wbSecondary).Url = new System.Uri(System.Windows.Forms.Application.StartupPath + "\\Html\\ViperScanning.htm");
+				wbSecondary.Url = new System.Uri(System.Windows.Forms.Application.StartupPath + "\\Html\\ViperScanning.htm");
 			}
 			else
 			{
-				((WebBrowser)wbSecondary).Url = new System.Uri(System.Windows.Forms.Application.StartupPath + "\\Html\\Secondary.htm");
+				wbSecondary.Url = new System.Uri(System.Windows.Forms.Application.StartupPath + "\\Html\\Secondary.htm");
 			}
 
 			m_SearchManager.Init();
@@ -916,7 +916,7 @@ namespace ViperClient
 				MasterTasks.Expandos.Add(Expando);
 				Expando.SetInactive();
 			}
-			(MasterTasks.Expandos[0] as ViperExpando).SetActive();
+			MasterTasks.Expandos[0].SetActive();
 			// The first tab's content is shown before searches start, so results that arrive later
 			// are added to a list that is already shown.
 			UpdateCurrentDocument();
@@ -980,7 +980,7 @@ namespace ViperClient
 		/// </summary>
 		public void OnConnectionLost(System.DateTime SessionExpiration)
 		{
-            string Message = string.Format("Connection with server was lost unexpectedly. Please try scanning with Viper again in a few moments.");
+            string Message = "Connection with server was lost unexpectedly. Please try scanning with Viper again in a few moments.";
 			System.Windows.Forms.MessageBox.Show(this, Message, "Connection lost", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 		}
 
@@ -1299,8 +1299,7 @@ namespace ViperClient
 
 		private void SplitResultViewerMaster_SelectionChanged(object obj, ResultViewer.SelectionChangedEventArgs args)
 		{
-			Color HiliteColor = System.Drawing.Color.Blue;
-			HiliteColor = HSBColor.ShiftSaturation(HiliteColor, -100);
+			Color HiliteColor = HSBColor.ShiftSaturation(System.Drawing.Color.Blue, -100);
 			SplitResultViewerMaster.SetMarkedCommonArea(args.CommonArea, HiliteColor);
 
 			// Common areas are paired by index: area i in the master text matches area i in the
@@ -1312,8 +1311,7 @@ namespace ViperClient
 
 		private void SplitResultViewerFound_SelectionChanged(object obj, ResultViewer.SelectionChangedEventArgs args)
 		{
-			Color HiliteColor = System.Drawing.Color.Blue;
-			HiliteColor = HSBColor.ShiftSaturation(HiliteColor, -100);
+			Color HiliteColor = HSBColor.ShiftSaturation(System.Drawing.Color.Blue, -100);
 			SplitResultViewerFound.SetMarkedCommonArea(args.CommonArea, HiliteColor);
 
 			RemotingTypes.CommonArea Counterpart = CurrentDocumentInfo.MasterCommonAreas[args.CommonAreaIndex] as RemotingTypes.CommonArea;
