@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Viper.Tests
 {
-    public class RulesTests
+    public class HighlightAndReportTests
     {
         private static ArrayList Areas(params int[] startsAndLengths)
         {
