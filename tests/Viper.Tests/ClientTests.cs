@@ -386,35 +386,32 @@ namespace Viper.Tests
         private string CaptchaCode(string guid)
         {
             foreach (object session in UI.Get<IList>(_servers.Search, "_sessions"))
-            {
-                object search = UI.Get<IDictionary>(session, "_searches")[guid];
-                if (search != null)
-                    return (string)search.GetType().GetField("CaptchaCode").GetValue(search);
-            }
+                if (UI.Get<IDictionary>(session, "_searches").Contains(guid))
+                    return UI.Get<string>(session, "_captchaCode");
             return null;
         }
 
         [Fact]
-        public void ACaptchaAnsweredLetsTheSearchGoOnAndCancelStopsAll()
+        public void ACaptchaAnsweredLetsAllWaitingSearchesGoOnAndCancelStopsAll()
         {
             _servers.Search.Captcha = true;
             _servers.Search.CaptchaMinutes = 3;
             try
             {
                 MainForm main = ShowMainForm("student");
-                MasterDocument answered = UI.Essay("bees.txt");
-                List<string> asked = UI.Answering(() => ScanAndWait(main, answered), form =>
+                MasterDocument first = UI.Essay("plagiarism.txt"), second = UI.Essay("bees.txt");
+                List<string> asked = UI.Answering(() => ScanAndWait(main, first, second), form =>
                 {
-                    UI.Get<TextBox>(form, "m_Code").Text = CaptchaCode(answered.Guid);
+                    UI.Get<TextBox>(form, "m_Code").Text = CaptchaCode(first.Guid);
                     form.DialogResult = DialogResult.OK;
                 });
                 Assert.Equal(new[] { "Viper - please enter the code" }, asked);
-                Assert.Equal("Search finished", ((SearchData)Searches(main)[answered.Guid]).StatusText);
+                Assert.All(Searches(main).Values.Cast<SearchData>(), s => Assert.Equal("Search finished", s.StatusText));
+                Assert.All(Searches(main).Values.Cast<SearchData>(), s => Assert.NotEmpty(Found(s)));
 
-                MasterDocument cancelled = UI.Essay("bees.txt");
-                asked = UI.Answering(() => ScanAndWait(main, cancelled), UI.Close);
+                asked = UI.Answering(() => ScanAndWait(main, UI.Essay("plagiarism.txt"), UI.Essay("bees.txt")), UI.Close);
                 Assert.Equal(new[] { "Viper - please enter the code", "Search stopped" }, asked);
-                Assert.Equal("Search stopped", ((SearchData)Searches(main)[cancelled.Guid]).StatusText);
+                Assert.All(Searches(main).Values.Cast<SearchData>(), s => Assert.Equal("Search stopped", s.StatusText));
                 main.Close();
             }
             finally

@@ -17,8 +17,6 @@ namespace ViperServerStandIn
         {
             public MasterDocument Document;
             public ManualResetEvent Stopped = new ManualResetEvent(false);
-            public ManualResetEvent CaptchaSolved = new ManualResetEvent(false);
-            public string CaptchaID, CaptchaCode;
         }
 
         private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(MasterDocument));
@@ -27,6 +25,12 @@ namespace ViperServerStandIn
         private readonly object _proxy;
         private readonly Dictionary<string, Search> _searches = new Dictionary<string, Search>();
         private string _accountFolder;
+        // The one picture out on this connection (null when none), set once its code is entered,
+        // and the number of searches waiting for it; all under _captchaLock.
+        private readonly object _captchaLock = new object();
+        private ManualResetEvent _captchaSolved;
+        private string _captchaID, _captchaCode;
+        private int _captchaWaiting;
 
         public Session(SearchServer server, object proxy)
         {
@@ -78,19 +82,23 @@ namespace ViperServerStandIn
         }
 
         /// <summary>
-        /// The right code lets the search go on; a wrong one gets a new request.
+        /// The right code lets every search waiting for it go on; a wrong one gets a new picture.
         /// </summary>
         public void ReplyCaptcha(string CaptchaID, string Value)
         {
-            lock (_searches)
-                foreach (Search search in _searches.Values)
-                    if (search.CaptchaID == CaptchaID)
-                    {
-                        if (string.Equals(Value, search.CaptchaCode, StringComparison.OrdinalIgnoreCase))
-                            search.CaptchaSolved.Set();
-                        else
-                            RequestCaptcha(search);
-                    }
+            lock (_captchaLock)
+            {
+                if (_captchaSolved == null || CaptchaID != _captchaID)
+                    return;
+                if (string.Equals(Value, _captchaCode, StringComparison.OrdinalIgnoreCase))
+                {
+                    _captchaSolved.Set();
+                    _captchaSolved = null;
+                    _captchaWaiting = 0;
+                }
+                else
+                    RequestCaptcha();
+            }
         }
 
         /// <summary>
@@ -120,25 +128,50 @@ namespace ViperServerStandIn
             return Path.Combine(_accountFolder, guid + ".xml");
         }
 
-        private void RequestCaptcha(Search search)
+        /// <summary>
+        /// Waits for the code of the connection's one picture, asking for a picture when none is out:
+        /// the client shows one at a time. False when the search is stopped or the time runs out first.
+        /// </summary>
+        private bool WaitForCaptcha(Search search)
+        {
+            ManualResetEvent solved;
+            lock (_captchaLock)
+            {
+                if (_captchaSolved == null)
+                {
+                    _captchaSolved = new ManualResetEvent(false);
+                    RequestCaptcha();
+                }
+                solved = _captchaSolved;
+                _captchaWaiting++;
+            }
+            if (WaitHandle.WaitAny(new WaitHandle[] { search.Stopped, solved }, TimeSpan.FromMinutes(_server.CaptchaMinutes)) == 1)
+                return true;
+            lock (_captchaLock)
+                if (_captchaSolved == solved && --_captchaWaiting == 0)
+                    _captchaSolved = null;
+            return false;
+        }
+
+        private void RequestCaptcha()
         {
             const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
             char[] code = new char[5];
             lock (Random)
                 for (int i = 0; i < code.Length; i++)
                     code[i] = letters[Random.Next(letters.Length)];
-            search.CaptchaCode = new string(code);
-            search.CaptchaID = Guid.NewGuid().ToString();
+            _captchaCode = new string(code);
+            _captchaID = Guid.NewGuid().ToString();
             MemoryStream image = new MemoryStream();
             using (Bitmap bitmap = new Bitmap(160, 50))
             using (Graphics graphics = Graphics.FromImage(bitmap))
             using (Font font = new Font(FontFamily.GenericMonospace, 24, FontStyle.Bold))
             {
                 graphics.Clear(Color.WhiteSmoke);
-                graphics.DrawString(search.CaptchaCode, font, Brushes.DarkBlue, 8, 6);
+                graphics.DrawString(_captchaCode, font, Brushes.DarkBlue, 8, 6);
                 bitmap.Save(image, ImageFormat.Png);
             }
-            ((IClientSearch)_proxy).CaptchaRequest(search.CaptchaID, image.ToArray(), _server.CaptchaMinutes);
+            ((IClientSearch)_proxy).CaptchaRequest(_captchaID, image.ToArray(), _server.CaptchaMinutes);
         }
 
         /// <summary>
@@ -154,8 +187,7 @@ namespace ViperServerStandIn
                 if (_server.Captcha)
                 {
                     client.SearchStage(id, "Waiting for the code in the picture");
-                    RequestCaptcha(search);
-                    if (WaitHandle.WaitAny(new WaitHandle[] { search.Stopped, search.CaptchaSolved }, TimeSpan.FromMinutes(_server.CaptchaMinutes)) != 1)
+                    if (!WaitForCaptcha(search))
                         return;
                 }
                 client.SearchStage(id, "Searching sources");
