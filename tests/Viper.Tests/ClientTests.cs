@@ -279,7 +279,11 @@ namespace Viper.Tests
         {
             Remember("expired", "expired");
             MainForm main = new MainForm();
-            List<string> told = UI.Answering(() => { main.Show(); UI.Pump(() => Globals._UserName == "expired"); }, UI.Close);
+            List<string> told = UI.Answering(() => { main.Show(); UI.Pump(() => Globals._UserName == "expired"); }, form =>
+            {
+                if (form.Text != "Viper - connecting to server...")
+                    UI.Close(form);
+            });
 
             Assert.Contains("Subscription", told);
             Assert.False(UI.Get<ToolStripMenuItem>(main, "m_ScanItem").Enabled);
